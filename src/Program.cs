@@ -36,14 +36,14 @@ namespace kachikachi_sav2sram
 
         internal static void sav2sram(string input_file)
         {
-            FileStream fileStream = new FileStream(input_file, FileMode.Open, FileAccess.Read);
+            using FileStream fileStream = new FileStream(input_file, FileMode.Open, FileAccess.Read);
             // Always hashes and writes exactly 32768 bytes; a shorter input leaves the tail as
             // zeros, a longer one is truncated.
             byte[] array = new byte[32768];
             fileStream.Read(array, 0, array.Length);
             // Output name is always save.sram in the input's folder, overwriting any existing
             // file.
-            FileStream fileStream2 = File.Create(Path.Combine(Path.GetDirectoryName(input_file), "save.sram"));
+            using FileStream fileStream2 = File.Create(Path.Combine(Path.GetDirectoryName(input_file), "save.sram"));
             string s = ByteArrayToString(GetSha1(array));
             byte[] bytes = Encoding.ASCII.GetBytes(s);
             fileStream2.Write(bytes, 0, bytes.Length);
@@ -65,7 +65,7 @@ namespace kachikachi_sav2sram
             // header hash is never read or checked.
             fileStream.Read(array2, 0, 20);
             fileStream.Close();
-            FileStream fileStream2 = File.Create(Path.Combine(Path.GetDirectoryName(input_file), Path.GetFileNameWithoutExtension(input_file) +".sav"));
+            using FileStream fileStream2 = File.Create(Path.Combine(Path.GetDirectoryName(input_file), Path.GetFileNameWithoutExtension(input_file) +".sav"));
             fileStream2.Write(array, 0, array.Length);
             fileStream2.Close();
         }
