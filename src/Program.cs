@@ -36,38 +36,38 @@ namespace kachikachi_sav2sram
 
         internal static void sav2sram(string input_file)
         {
-            using FileStream fileStream = new FileStream(input_file, FileMode.Open, FileAccess.Read);
+            using FileStream inputStream = new FileStream(input_file, FileMode.Open, FileAccess.Read);
             // Always hashes and writes exactly 32768 bytes; a shorter input leaves the tail as
             // zeros, a longer one is truncated.
-            byte[] array = new byte[32768];
-            fileStream.Read(array, 0, array.Length);
+            byte[] saveData = new byte[32768];
+            inputStream.Read(saveData, 0, saveData.Length);
             // Output name is always save.sram in the input's folder, overwriting any existing
             // file.
-            using FileStream fileStream2 = File.Create(Path.Combine(Path.GetDirectoryName(input_file), "save.sram"));
-            string s = ByteArrayToString(GetSha1(array));
-            byte[] bytes = Encoding.ASCII.GetBytes(s);
-            fileStream2.Write(bytes, 0, bytes.Length);
-            fileStream2.Write(array, 0, array.Length);
-            fileStream2.Close();
-            fileStream.Close();
+            using FileStream outputStream = File.Create(Path.Combine(Path.GetDirectoryName(input_file), "save.sram"));
+            string header = ByteArrayToString(GetSha1(saveData));
+            byte[] headerBytes = Encoding.ASCII.GetBytes(header);
+            outputStream.Write(headerBytes, 0, headerBytes.Length);
+            outputStream.Write(saveData, 0, saveData.Length);
+            outputStream.Close();
+            inputStream.Close();
         }
 
         internal static void sram2sav(string input_file)
         {
-            FileStream fileStream = new FileStream(input_file, FileMode.Open, FileAccess.Read);
+            FileStream inputStream = new FileStream(input_file, FileMode.Open, FileAccess.Read);
             // 40 bytes is the hex SHA-1 header: 20 hash bytes as two lowercase ASCII chars each. A
             // file shorter than 40 bytes makes a negative length and throws.
-            byte[] array = new byte[fileStream.Length - 40L];
-            fileStream.Seek(40L, SeekOrigin.Begin);
-            fileStream.Read(array, 0, array.Length);
-            byte[] array2 = new byte[20];
+            byte[] saveData = new byte[inputStream.Length - 40L];
+            inputStream.Seek(40L, SeekOrigin.Begin);
+            inputStream.Read(saveData, 0, saveData.Length);
+            byte[] headerHash = new byte[20];
             // Reads after the payload already reached end of file, so this array stays zero; the
             // header hash is never read or checked.
-            fileStream.Read(array2, 0, 20);
-            fileStream.Close();
-            using FileStream fileStream2 = File.Create(Path.Combine(Path.GetDirectoryName(input_file), Path.GetFileNameWithoutExtension(input_file) +".sav"));
-            fileStream2.Write(array, 0, array.Length);
-            fileStream2.Close();
+            inputStream.Read(headerHash, 0, 20);
+            inputStream.Close();
+            using FileStream outputStream = File.Create(Path.Combine(Path.GetDirectoryName(input_file), Path.GetFileNameWithoutExtension(input_file) +".sav"));
+            outputStream.Write(saveData, 0, saveData.Length);
+            outputStream.Close();
         }
 
         private static byte[] GetSha1(byte[] srmData)
