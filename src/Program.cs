@@ -78,8 +78,7 @@ namespace kachikachi_sav2sram
         private static string ByteArrayToString(byte[] ba)
 		{
 			StringBuilder stringBuilder = new StringBuilder(ba.Length * 2);
-			byte[] array = ba;
-			foreach (byte b in array)
+			foreach (byte b in ba)
 			{
 				// x2 pads each byte to two lowercase hex digits, e.g. 0x0A becomes "0a".
 				stringBuilder.AppendFormat("{0:x2}", b);
